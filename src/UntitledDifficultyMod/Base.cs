@@ -97,10 +97,10 @@ namespace UntitledDifficultyMod
         {
             if (NetworkServer.active)
             {
-                var masterObject = characterMaster.GetComponent<NetworkIdentity>();
-                if (masterObject)
+                var masterIdentity = characterMaster.GetComponent<NetworkIdentity>();
+                if (masterIdentity)
                 {
-                    new SyncItemTransformNotification(masterObject.netId, (int)oldIndex, (int)newIndex, transformationType, true).Send(NetworkDestination.Clients);
+                    new SyncItemTransformNotification(masterIdentity.netId, (int)oldIndex, (int)newIndex, transformationType, true).Send(NetworkDestination.Clients);
                 }
             }
             else if (!RecievingClient)
@@ -116,10 +116,10 @@ namespace UntitledDifficultyMod
         {
             if (NetworkServer.active)
             {
-                var masterObject = characterMaster.GetComponent<NetworkIdentity>();
-                if (masterObject)
+                var masterIdentity = characterMaster.GetComponent<NetworkIdentity>();
+                if (masterIdentity)
                 {
-                    new SyncItemTransformNotification(masterObject.netId, (int)oldIndex, (int)newIndex, transformationType, false).Send(NetworkDestination.Clients);
+                    new SyncItemTransformNotification(masterIdentity.netId, (int)oldIndex, (int)newIndex, transformationType, false).Send(NetworkDestination.Clients);
                 }
             }
             else if (!RecievingClient)
