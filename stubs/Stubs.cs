@@ -94,7 +94,7 @@ namespace UnityEngine
 {
     public class Object
     {
-        public static implicit operator bool(Object exists) => exists != null;
+        public static implicit operator bool(Object value) => value != null;
     }
 
     public class GameObject : Object
